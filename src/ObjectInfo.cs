@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace LANLETIX.DataCollection.EZConfig{
+	/// <summary>
+	/// Field order and the fixed string sizes set the record layout; the type name is at most 20
+	/// characters and the description 100, including the terminator.
+	/// </summary>
+	public struct ObjectInfo{
+		int ObjNum;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=20)]
+    string ObjType;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=100)]
+    string ObjDesc;
+	}
+}
