@@ -329,13 +329,14 @@ namespace LANLETIX.DataCollection.EZConfig
         }
 
 		/// <summary>
-		/// Loads bytes straight into the bit encoder and only marks the image stale. A later
-		/// message invalidation would reload from the writer or RawData and replace these bytes.
+		/// Loads bytes straight into the bit encoder and marks the image stale. These bytes stay the
+		/// message until a later message invalidation reloads from the writer or RawData.
 		/// </summary>
 		public void LoadBitEncoderData(byte[] buffer)
 		{
 			bitEnc.Load(buffer);
 			_ActiveBarcode = 0;
+			regenMessage = false;
 			InvalidateBarcode();
 		}
 
@@ -343,6 +344,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		{
 			bitEnc.Load(Filename);
 			_ActiveBarcode = 0;
+			regenMessage = false;
 			InvalidateBarcode();
 		}
 
@@ -366,7 +368,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		public void Display(IntPtr hDC, int top, int left, int width, int height)
 		{
             RegenerateBarcode();
-			imgEnc.Display(hDC, top, left, width, height);
+			imgEnc.Display(hDC, left, top, width, height);
 		}
 
 		public void SaveTiff(int dpi, String Filename)
@@ -381,11 +383,9 @@ namespace LANLETIX.DataCollection.EZConfig
 			imgEnc.SavePng(Filename);
 		}
 
-		/// <summary>
-		/// Copies the image as it was last rendered, because no regeneration happens first.
-		/// </summary>
 		public void CopyToClipboard(int dpi)
 		{
+			RegenerateBarcode();
 			imgEnc.CopyToClipboard(dpi);
 		}
 

@@ -215,17 +215,17 @@ namespace LANLETIX.DataCollection.EZConfig
         /// The first native call runs with a size of zero. The size it writes back sets the length
         /// of the array allocated for the second call.
         /// </summary>
-        public void GetBits(byte []Buffer)
+        public void GetBits(out byte []Buffer)
         {
             Buffer = null;
 
             int bufSize = 0;
 
-            Eval(LibWrap.BCBitEncoderGetBits(pClass, out Buffer, ref bufSize));
+            Eval(LibWrap.BCBitEncoderGetBits(pClass, Buffer, ref bufSize));
 
             Buffer = new byte[bufSize];
 
-            Eval(LibWrap.BCBitEncoderGetBits(pClass, out Buffer, ref bufSize));
+            Eval(LibWrap.BCBitEncoderGetBits(pClass, Buffer, ref bufSize));
         }
 
         public void SaveBits(string Filename)
@@ -545,17 +545,17 @@ namespace LANLETIX.DataCollection.EZConfig
         /// Uses the same two-call sizing as BCBitEncoder.GetBits: a zero-size query first, then a
         /// second call with an array of the reported length.
         /// </summary>
-        public void GetBarcode(int nIndex, byte []Buffer)
+        public void GetBarcode(int nIndex, out byte []Buffer)
         {
             Buffer = null;
 
             int bufSize = 0;
 
-            Eval(LibWrap.EZCWriterGetBarcode(pClass, nIndex, out Buffer, ref bufSize));
+            Eval(LibWrap.EZCWriterGetBarcode(pClass, nIndex, Buffer, ref bufSize));
 
             Buffer = new byte[bufSize];
 
-            Eval(LibWrap.EZCWriterGetBarcode(pClass, nIndex, out Buffer, ref bufSize));
+            Eval(LibWrap.EZCWriterGetBarcode(pClass, nIndex, Buffer, ref bufSize));
         }
 
         public void SaveBarcode(int nIndex, string Filename)

@@ -152,7 +152,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		/// Reuse the updated value rather than the one passed in.
 		/// </summary>
 		[DllImport("EZConfigW32.DLL", SetLastError=true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-		public static extern byte EZCWriterGetBarcode(System.IntPtr hWriter, int nIndex, [Out] out byte[] pbData, ref int nSize); 
+		public static extern byte EZCWriterGetBarcode(System.IntPtr hWriter, int nIndex, [Out] byte[] pbData, ref int nSize); 
 
 		[DllImport("EZConfigW32.DLL", SetLastError=true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public static extern byte EZCWriterSaveBarcode(System.IntPtr hWriter, int nIndex, String pszFilename); 
@@ -309,7 +309,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		public static extern byte BCBitEncoderUndercut(IntPtr hBCBitEncoder, int nScale, int nUcut, BCE_UnderCut uCutType); 
 
 		[DllImport("EZConfigW32.Dll", SetLastError=true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-		public static extern byte BCBitEncoderGetBits(IntPtr hBCBitEncoder, [Out] out byte[] pBuffer, ref int nSize); 
+		public static extern byte BCBitEncoderGetBits(IntPtr hBCBitEncoder, [Out] byte[] pBuffer, ref int nSize); 
 
 		[DllImport("EZConfigW32.Dll", SetLastError=true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public static extern byte BCBitEncoderSaveBits(IntPtr hBCBitEncoder, String pszFilename); 

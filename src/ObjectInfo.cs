@@ -6,10 +6,10 @@ namespace LANLETIX.DataCollection.EZConfig{
 	/// characters and the description 100, including the terminator.
 	/// </summary>
 	public struct ObjectInfo{
-		int ObjNum;
+		public int ObjNum;
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=20)]
-    string ObjType;
+    public string ObjType;
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=100)]
-    string ObjDesc;
+    public string ObjDesc;
 	}
 }

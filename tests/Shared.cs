@@ -1,0 +1,55 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using LANLETIX.DataCollection.EZConfig;
+using Xunit;
+using ZXing;
+using ZXing.Aztec;
+using ZXing.Common;
+
+// Helpers shared by the tests.
+static class Shared
+{
+	public static string Temp(string name)
+	{
+		return Path.Combine(Path.GetTempPath(), "ezc-" + Guid.NewGuid().ToString("N") + "-" + name);
+	}
+
+	public static void Fails(EZC_ErrValues err, Action call)
+	{
+		Assert.Equal(err, Assert.Throws<EZConfigException>(() => call()).ErrNum);
+	}
+
+	// A message of several objects; with pages > 1 its bar codes are cut to that many.
+	public static EZWriter Writer(int pages = 1, string pwd = "secret")
+	{
+		var w = new EZWriter(EZC_DataFlags.REBOOT, EZC_BarcodeFlags.BEEP, 7);
+		w.EncryptionPwd = pwd;
+		w.ForcedNumberOfBarcodes = pages > 1 ? pages : 0;
+		w.AddCommandLine("setup.exe /quiet", EZC_CmdFlags.NONE);
+		w.AddFile(Enumerable.Range(0, 400).Select(i => (byte)(i * 7)).ToArray(), "\\Windows\\data.bin", EZC_FileFlags.NONE);
+		w.AddEasyXmlText("<a>\n  <b>1</b>\n</a>", "\\Windows\\conf.xml", EZC_EasyXmlFlags.NONE, true);
+		return w;
+	}
+
+	public static byte[] Page(EZWriter w, int index)
+	{
+		byte[] page;
+		w.GetBarcode(index, out page);
+		return page;
+	}
+
+	// Reads an Aztec symbol back from a picture and returns its bytes.
+	public static byte[] ReadAztec(Bitmap picture)
+	{
+		var pixels = new byte[picture.Width * picture.Height];
+		for (int y = 0; y < picture.Height; y++)
+			for (int x = 0; x < picture.Width; x++)
+				pixels[y * picture.Width + x] = (byte)(picture.GetPixel(x, y).GetBrightness() * 255);
+		var source = new PlanarYUVLuminanceSource(pixels, picture.Width, picture.Height, 0, 0, picture.Width, picture.Height, false);
+		var result = new AztecReader().decode(new BinaryBitmap(new HybridBinarizer(source)));
+		Assert.NotNull(result);
+		return result.Text.Select(c => (byte)c).ToArray();
+	}
+}
