@@ -40,6 +40,19 @@ static class Shared
 		return page;
 	}
 
+	// A picture of a 1-bit image, scale pixels a bit, with a light margin of 4 bits.
+	public static Bitmap Picture(byte[] bits, int width, int height, int bytesPerRow, int scale)
+	{
+		var picture = new Bitmap((width + 8) * scale, (height + 8) * scale);
+		using (var g = Graphics.FromImage(picture))
+			g.Clear(Color.White);
+		for (int y = 0; y < height * scale; y++)
+			for (int x = 0; x < width * scale; x++)
+				if ((bits[y / scale * bytesPerRow + x / scale / 8] & (0x80 >> (x / scale % 8))) != 0)
+					picture.SetPixel(x + 4 * scale, y + 4 * scale, Color.Black);
+		return picture;
+	}
+
 	// Reads an Aztec symbol back from a picture and returns its bytes.
 	public static byte[] ReadAztec(Bitmap picture)
 	{
