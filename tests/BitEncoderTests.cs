@@ -25,8 +25,9 @@ public class BitEncoderTests
 			Assert.Equal(e.Width, e.Height);
 			Assert.Equal(1, e.BitDepth);
 			Assert.Equal((e.Width + 7) / 8, e.BytesPerRow);
+			e.Undercut(5, 1, BCE_UnderCut.DOTTED);
 			byte[] bits = Bits(e);
-			Assert.Equal(Shared.Page(w, 1), Shared.ReadAztec(Shared.Picture(bits, e.Width, e.Height, e.BytesPerRow, 3)));
+			Assert.Equal(Shared.Page(w, 1), Shared.ReadAztec(Shared.Picture(bits, e.Width, e.Height, e.BytesPerRow, 1)));
 			string pbm = Shared.Temp("pbm");
 			e.SaveBits(pbm);
 			byte[] head = Encoding.ASCII.GetBytes("P4\n" + e.Width + " " + e.Height + "\n");

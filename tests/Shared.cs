@@ -53,13 +53,20 @@ static class Shared
 		return picture;
 	}
 
-	// Reads an Aztec symbol back from a picture and returns its bytes.
+	static float Brightness(Bitmap picture, int x, int y)
+	{
+		return x < 0 || y < 0 ? 1 : picture.GetPixel(x, y).GetBrightness();
+	}
+
+	// Reads an Aztec symbol back from a picture and returns its bytes. Each dark pixel spreads one
+	// pixel right and down, closing the control's one-pixel undercut between modules.
 	public static byte[] ReadAztec(Bitmap picture)
 	{
 		var pixels = new byte[picture.Width * picture.Height];
 		for (int y = 0; y < picture.Height; y++)
 			for (int x = 0; x < picture.Width; x++)
-				pixels[y * picture.Width + x] = (byte)(picture.GetPixel(x, y).GetBrightness() * 255);
+				pixels[y * picture.Width + x] = (byte)(255 * Math.Min(Math.Min(Brightness(picture, x, y), Brightness(picture, x - 1, y)),
+					Math.Min(Brightness(picture, x, y - 1), Brightness(picture, x - 1, y - 1))));
 		var source = new PlanarYUVLuminanceSource(pixels, picture.Width, picture.Height, 0, 0, picture.Width, picture.Height, false);
 		var result = new AztecReader().decode(new BinaryBitmap(new HybridBinarizer(source)));
 		Assert.NotNull(result);

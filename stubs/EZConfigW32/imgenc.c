@@ -1,12 +1,13 @@
 /* Stand-in for the native library EZConfigW32, written for Linux and Mono: the image encoder
  * (BCImgEncoder*), which draws the 1-bit image with libgdiplus, into a window with libX11, and
- * saves it. The desktop's clipboard is not rebuilt: CopyToClipboard writes a PNG file, named by
+ * saves it (TIFF with libtiff, which keeps the resolution). The desktop's clipboard is not rebuilt: CopyToClipboard writes a PNG file, named by
  * EZCONFIG_CLIPBOARD or else ezconfig-clipboard.png in the temp folder. See ../../README.md. */
 #include "common.h"
 
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <tiffio.h>
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
 
@@ -30,7 +31,6 @@ int GdipSetPixelOffsetMode(void *graphics, int mode);
 #define PIXEL_OFFSET_HALF 4
 #define DARK 0xFF000000u
 #define LIGHT 0xFFFFFFFFu
-static const CLSID tiff_encoder = { 0x557cf405, 0x1a04, 0x11d3, { 0x9a, 0x73, 0x00, 0x00, 0xf8, 0x1e, 0xf3, 0x2e } };
 static const CLSID png_encoder = { 0x557cf406, 0x1a04, 0x11d3, { 0x9a, 0x73, 0x00, 0x00, 0xf8, 0x1e, 0xf3, 0x2e } };
 
 typedef struct {
@@ -226,9 +226,43 @@ static unsigned char save(imgenc *e, const CLSID *encoder, int dpi, const uint16
 	return ok(e);
 }
 
+/* A bilevel TIFF, CCITT G4, 1 for black, at dpi. */
 unsigned char BCImgEncoderSaveTiff(imgenc *e, int dpi, const uint16_t *pszFilename)
 {
-	return save(e, &tiff_encoder, dpi, pszFilename);
+	char *name;
+	TIFF *tiff;
+	unsigned char *row;
+	int x, y, good;
+
+	if (!e->bitmap)
+		return set_err(e, BCE_ERR_NO_DATA, "No image is loaded");
+	if (dpi < 1 || !(name = u16to8(pszFilename)))
+		return set_err(e, BCE_ERR_INVALID_ARGUMENT, "Invalid dpi or file name");
+	tiff = TIFFOpen(name, "w");
+	free(name);
+	if (!tiff)
+		return set_err(e, BCE_ERR_CREATE_FILE, "Cannot create the image file");
+	TIFFSetField(tiff, TIFFTAG_IMAGEWIDTH, e->width);
+	TIFFSetField(tiff, TIFFTAG_IMAGELENGTH, e->height);
+	TIFFSetField(tiff, TIFFTAG_BITSPERSAMPLE, 1);
+	TIFFSetField(tiff, TIFFTAG_SAMPLESPERPIXEL, 1);
+	TIFFSetField(tiff, TIFFTAG_PHOTOMETRIC, PHOTOMETRIC_MINISWHITE);
+	TIFFSetField(tiff, TIFFTAG_COMPRESSION, COMPRESSION_CCITTFAX4);
+	TIFFSetField(tiff, TIFFTAG_ROWSPERSTRIP, e->height);
+	TIFFSetField(tiff, TIFFTAG_XRESOLUTION, (float)dpi);
+	TIFFSetField(tiff, TIFFTAG_YRESOLUTION, (float)dpi);
+	TIFFSetField(tiff, TIFFTAG_RESOLUTIONUNIT, RESUNIT_INCH);
+	good = (row = malloc((size_t)(e->width + 7) / 8)) != NULL;
+	for (y = 0; good && y < e->height; y++) {
+		memset(row, 0, (size_t)(e->width + 7) / 8);
+		for (x = 0; x < e->width; x++)
+			if (e->pixels[y * e->width + x] == DARK)
+				row[x / 8] |= (unsigned char)(0x80 >> (x % 8));
+		good = TIFFWriteScanline(tiff, row, (uint32_t)y, 0) == 1;
+	}
+	TIFFClose(tiff);
+	free(row);
+	return good ? ok(e) : set_err(e, BCE_ERR_WRITE_FILE, "Cannot write the image file");
 }
 
 unsigned char BCImgEncoderSavePng(imgenc *e, const uint16_t *pszFilename)
