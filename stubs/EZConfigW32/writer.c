@@ -170,6 +170,10 @@ static int build(writer *w)
 	n = w->msg.n;
 	chunk = w->forced > 0 ? (n + w->forced - 1) / w->forced : (size_t)w->max_size - BC_HEADER;
 	w->nbcs = !n ? 0 : w->forced > 0 ? w->forced : (int)((n + chunk - 1) / chunk);
+	if (w->nbcs > 0xffff) {
+		invalidate(w);
+		return set_err(w, EZC_ERR_INVALID_ARGUMENT, "The message needs more than 65535 bar codes");
+	}
 	for (i = 0, at = 0; i < w->nbcs; i++, at += chunk) {
 		size_t len = at >= n ? 0 : n - at < chunk ? n - at : chunk;
 		unsigned char bc[BC_HEADER];
@@ -312,7 +316,9 @@ unsigned char EZCWriterSetBarcodeFlags(writer *w, uint32_t dwBarcodeFlags)
 
 unsigned char EZCWriterSetId(writer *w, int nId)
 {
-	return set_int(w, &w->id, nId, -0x7fffffff - 1, 0x7fffffff, "Id");
+	w->id = nId;
+	invalidate(w);
+	return ok(w);
 }
 
 unsigned char EZCWriterSetCompression(writer *w, int nCompressionLevel)
