@@ -300,26 +300,11 @@ static unsigned char set_int(writer *w, int *field, int value, int low, int high
 	return ok(w);
 }
 
-unsigned char EZCWriterSetDataFlags(writer *w, uint32_t dwDataFlags)
-{
-	w->data_flags = dwDataFlags;
-	invalidate(w);
-	return ok(w);
-}
-
-unsigned char EZCWriterSetBarcodeFlags(writer *w, uint32_t dwBarcodeFlags)
-{
-	w->bc_flags = dwBarcodeFlags;
-	invalidate(w);
-	return ok(w);
-}
-
-unsigned char EZCWriterSetId(writer *w, int nId)
-{
-	w->id = nId;
-	invalidate(w);
-	return ok(w);
-}
+#define SETTER(Name, type, field) \
+	unsigned char EZCWriterSet##Name(writer *w, type value) { w->field = value; invalidate(w); return ok(w); }
+SETTER(DataFlags, uint32_t, data_flags)
+SETTER(BarcodeFlags, uint32_t, bc_flags)
+SETTER(Id, int, id)
 
 unsigned char EZCWriterSetCompression(writer *w, int nCompressionLevel)
 {
