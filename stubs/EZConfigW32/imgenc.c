@@ -1,7 +1,8 @@
 /* Stand-in for the native library EZConfigW32, written for Linux and Mono: the image encoder
  * (BCImgEncoder*), which draws the 1-bit image with libgdiplus, into a window with libX11, and
- * saves it (TIFF with libtiff, which keeps the resolution). The desktop's clipboard is not rebuilt: CopyToClipboard writes a PNG file, named by
- * EZCONFIG_CLIPBOARD or else ezconfig-clipboard.png in the temp folder. See ../../README.md. */
+ * saves it (TIFF with libtiff, which keeps the resolution). The desktop's clipboard is not
+ * rebuilt: CopyToClipboard writes a PNG file, named by EZCONFIG_CLIPBOARD or else
+ * ezconfig-clipboard.png in the temp folder. See ../../README.md. */
 #include "common.h"
 
 #include <stdio.h>
@@ -214,14 +215,14 @@ unsigned char BCImgEncoderDeleteDIB(imgenc *e, void *hBitmap)
 	return ok(e);
 }
 
-static unsigned char save(imgenc *e, const CLSID *encoder, int dpi, const uint16_t *filename)
+static unsigned char save_png(imgenc *e, int dpi, const uint16_t *filename)
 {
 	if (!e->bitmap)
 		return set_err(e, BCE_ERR_NO_DATA, "No image is loaded");
 	if (dpi < 1 || !filename)
 		return set_err(e, BCE_ERR_INVALID_ARGUMENT, "Invalid dpi or file name");
 	GdipBitmapSetResolution(e->bitmap, (float)dpi, (float)dpi);
-	if (GdipSaveImageToFile(e->bitmap, filename, encoder, NULL))
+	if (GdipSaveImageToFile(e->bitmap, filename, &png_encoder, NULL))
 		return set_err(e, BCE_ERR_CREATE_FILE, "Cannot write the image file");
 	return ok(e);
 }
@@ -267,7 +268,7 @@ unsigned char BCImgEncoderSaveTiff(imgenc *e, int dpi, const uint16_t *pszFilena
 
 unsigned char BCImgEncoderSavePng(imgenc *e, const uint16_t *pszFilename)
 {
-	return save(e, &png_encoder, 96, pszFilename);
+	return save_png(e, 96, pszFilename);
 }
 
 unsigned char BCImgEncoderCopyToClipboard(imgenc *e, int dpi)
@@ -281,5 +282,5 @@ unsigned char BCImgEncoderCopyToClipboard(imgenc *e, int dpi)
 	else
 		snprintf(path, sizeof path, "%s/ezconfig-clipboard.png", tmp && *tmp ? tmp : "/tmp");
 	u8to16(path, wide, 4096);
-	return save(e, &png_encoder, dpi, wide);
+	return save_png(e, dpi, wide);
 }
