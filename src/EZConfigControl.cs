@@ -190,8 +190,9 @@ namespace LANLETIX.DataCollection.EZConfig
         //Paints the background
         protected override void OnPaintBackground(System.Windows.Forms.PaintEventArgs pevent)
         {
-            Pen hPen = new Pen(_BorderColor, _BorderWidth);
-            pevent.Graphics.FillRectangle(new SolidBrush(Color.White), 0, 0, this.Width, this.Height);
+            using (Pen hPen = new Pen(_BorderColor, _BorderWidth))
+            using (SolidBrush hBrush = new SolidBrush(Color.White))
+                pevent.Graphics.FillRectangle(hBrush, 0, 0, this.Width, this.Height);
         }
 
 		//Paints the control
@@ -228,14 +229,16 @@ namespace LANLETIX.DataCollection.EZConfig
 				if (hdc != IntPtr.Zero)
 					e.Graphics.ReleaseHdc(hdc);
 				e.Graphics.Clear(SystemColors.Window);
-				e.Graphics.DrawString("Error " + err.ErrNum + " encoding bar code (" + err.Message + ")", new System.Drawing.Font("Arial", 8), new SolidBrush(SystemColors.WindowText), 0, 0);
+				using (System.Drawing.Font hFont = new System.Drawing.Font("Arial", 8))
+				using (SolidBrush hBrush = new SolidBrush(SystemColors.WindowText))
+					e.Graphics.DrawString("Error " + err.ErrNum + " encoding bar code (" + err.Message + ")", hFont, hBrush, 0, 0);
 			}
             
             if (BorderWidth > 0)
             {
-                Pen hPen = new Pen(_BorderColor, _BorderWidth);
                 // A pen is centred on its path, so insetting by half the width keeps the whole
                 // border inside the client area.
+                using (Pen hPen = new Pen(_BorderColor, _BorderWidth))
                 e.Graphics.DrawRectangle(hPen, BorderWidth / 2, BorderWidth / 2, this.Size.Width-BorderWidth, this.Size.Height-BorderWidth);
             }
 
