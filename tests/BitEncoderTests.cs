@@ -1,3 +1,5 @@
+using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -102,10 +104,11 @@ public class BitEncoderTests
 			raw.RawData = Encoding.ASCII.GetString(data);
 			raw.DeleteDIB(raw.CreateDIB(96));
 			loaded.LoadBitEncoderData(file);
-			loaded.DeleteDIB(loaded.CreateDIB(96));
+			IntPtr dib = loaded.CreateDIB(96);
+			using (var image = Image.FromHbitmap(dib))
+				Assert.Equal(data, Shared.ReadAztec(image));
+			loaded.DeleteDIB(dib);
 			Assert.Equal(e.Width, raw.ImgWidth);
-			Assert.Equal(e.Height, loaded.ImgHeight);
-			Assert.Equal(e.Width, loaded.ImgWidth);
 		}
 	}
 }
