@@ -207,7 +207,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		/// the block so that nDataSize bytes are readable for the duration of the call.
 		/// </summary>
 		[DllImport("EZConfigW32.Dll", SetLastError=true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-		public static extern byte EZCReaderExecuteMessage(System.IntPtr hReader, System.IntPtr pbDFata, int nDataSize, EZC_ExecFlags dwExecutionFlags, out int nGoodDecrypts, out int nBadDecrypts, out EZC_DataFlags dwDataFlags); 
+		public static extern byte EZCReaderExecuteMessage(System.IntPtr hReader, System.IntPtr pbData, int nDataSize, EZC_ExecFlags dwExecutionFlags, out int nGoodDecrypts, out int nBadDecrypts, out EZC_DataFlags dwDataFlags); 
 
 		[DllImport("EZConfigW32.Dll", SetLastError=true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public static extern byte EZCReaderSaveDataMessage(System.IntPtr hReader, String pszFilename); 
