@@ -15,14 +15,14 @@ namespace LANLETIX.DataCollection.EZConfig
         /// run, do nothing.
         /// </summary>
         private bool disposed = false;
-        protected nint pClass = IntPtr.Zero;
+        protected IntPtr pClass = IntPtr.Zero;
         protected string Subclass_name;
 
         /// <summary>
         /// pUnmanagedClass is the handle returned by the native Open call; a zero handle means
         /// creation failed, and the exception names the wrapper class.
         /// </summary>
-        public EZConfigBase(string name, nint pUnmanagedClass)
+        public EZConfigBase(string name, IntPtr pUnmanagedClass)
         {
             if (pUnmanagedClass == IntPtr.Zero)
             {
@@ -116,7 +116,7 @@ namespace LANLETIX.DataCollection.EZConfig
             }
         }
 
-        abstract protected nint GetErrDescPtr();
+        abstract protected IntPtr GetErrDescPtr();
 
         public string LastErrDesc 
         {
@@ -135,7 +135,7 @@ namespace LANLETIX.DataCollection.EZConfig
         /// Hands out the raw handle so one wrapper can give its native object to another, as the
         /// Load overloads do. The handle is zero after Dispose.
         /// </summary>
-        public nint GetUnmanagedClassPtr()
+        public IntPtr GetUnmanagedClassPtr()
         {
             return pClass;
         }
@@ -163,7 +163,7 @@ namespace LANLETIX.DataCollection.EZConfig
             return LibWrap.BCBitEncoderGetLastErr(pClass);
         }
 
-        protected override nint GetErrDescPtr()
+        protected override IntPtr GetErrDescPtr()
         {
             return LibWrap.BCBitEncoderGetLastErrDesc(pClass);
         }
@@ -292,7 +292,7 @@ namespace LANLETIX.DataCollection.EZConfig
             return LibWrap.BCImgEncoderGetLastErr(pClass);
         }
 
-        protected override nint GetErrDescPtr()
+        protected override IntPtr GetErrDescPtr()
         {
             return LibWrap.BCImgEncoderGetLastErrDesc(pClass);
         }
@@ -321,12 +321,12 @@ namespace LANLETIX.DataCollection.EZConfig
             Eval(LibWrap.BCImgEncoderLoadFromBitEncoder(pClass, bitEnc.GetUnmanagedClassPtr()));
         }
 
-        public void Display(nint hWnd, bool fStretch)
+        public void Display(IntPtr hWnd, bool fStretch)
         {
             Eval(LibWrap.BCImgEncoderDisplay(pClass, hWnd, BoolToByte(fStretch)));
         }
 
-        public void Display(nint hDC, int left, int top, int width, int height)
+        public void Display(IntPtr hDC, int left, int top, int width, int height)
         {
             Eval(LibWrap.BCImgEncoderDisplayInDC(pClass, hDC, left, top, width, height));
         }
@@ -335,11 +335,11 @@ namespace LANLETIX.DataCollection.EZConfig
         /// A zero handle means the bitmap was not created and is turned into an exception through
         /// Eval(0). Any other handle goes to the caller as is, and DeleteDIB takes it back.
         /// </summary>
-        public nint CreateDIB(int dpi)
+        public IntPtr CreateDIB(int dpi)
         {
-            nint hBitmap = LibWrap.BCImgEncoderCreateDIB(pClass, dpi);
+            IntPtr hBitmap = LibWrap.BCImgEncoderCreateDIB(pClass, dpi);
 
-            if (hBitmap == System.IntPtr.Zero)
+            if (hBitmap == IntPtr.Zero)
             {
                 Eval(0);
             }
@@ -347,7 +347,7 @@ namespace LANLETIX.DataCollection.EZConfig
             return hBitmap;
         }
 
-        public void DeleteDIB(nint hBitmap)
+        public void DeleteDIB(IntPtr hBitmap)
         {
             Eval(LibWrap.BCImgEncoderDeleteDIB(pClass, hBitmap));
         }
@@ -410,7 +410,7 @@ namespace LANLETIX.DataCollection.EZConfig
             return LibWrap.EZCWriterGetLastErr(pClass);
         }
 
-        protected override nint GetErrDescPtr()
+        protected override IntPtr GetErrDescPtr()
         {
             return LibWrap.EZCWriterGetLastErrDesc(pClass);
         }
@@ -662,7 +662,7 @@ namespace LANLETIX.DataCollection.EZConfig
             return LibWrap.EZCReaderGetLastErr(pClass);
         }
 
-        protected override nint GetErrDescPtr()
+        protected override IntPtr GetErrDescPtr()
         {
             return LibWrap.EZCReaderGetLastErrDesc(pClass);
         }
@@ -705,7 +705,7 @@ namespace LANLETIX.DataCollection.EZConfig
         /// pbData is passed through without pinning or copying. The memory it points to must hold
         /// DataSize bytes for the whole call.
         /// </summary>
-        public void ExecuteMessage(nint pbData, int DataSize, EZC_ExecFlags dwExecutionFlags, out int nGoodDecrypts, out int nBadDecrypts, out EZC_DataFlags dwDataFlags)
+        public void ExecuteMessage(IntPtr pbData, int DataSize, EZC_ExecFlags dwExecutionFlags, out int nGoodDecrypts, out int nBadDecrypts, out EZC_DataFlags dwDataFlags)
         {
             Eval(LibWrap.EZCReaderExecuteMessage(pClass, pbData, DataSize, dwExecutionFlags, out nGoodDecrypts, out nBadDecrypts, out dwDataFlags));
         }
