@@ -190,7 +190,6 @@ namespace LANLETIX.DataCollection.EZConfig
         //Paints the background
         protected override void OnPaintBackground(System.Windows.Forms.PaintEventArgs pevent)
         {
-            using (Pen hPen = new Pen(_BorderColor, _BorderWidth))
             using (SolidBrush hBrush = new SolidBrush(Color.White))
                 pevent.Graphics.FillRectangle(hBrush, 0, 0, this.Width, this.Height);
         }
@@ -244,7 +243,7 @@ namespace LANLETIX.DataCollection.EZConfig
 
         }
 
-        public new void Clear()
+        public void Clear()
         {
             ezw.Clear();
             bitEnc.Clear();
@@ -481,7 +480,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		}
 
 		[Category("Custom"),
-		DefaultValue((Int32) 1),
+		DefaultValue(1),
 		Description("ID for the EZConfig message"),
         RefreshProperties(RefreshProperties.Repaint)]
         public int Id
@@ -530,7 +529,7 @@ namespace LANLETIX.DataCollection.EZConfig
 		}
 
 		[Category("Custom"),
-		DefaultValue((Int32) 1500),
+		DefaultValue(1500),
 		Description("Maximum number of bytes that a single bar code can contain"),
         RefreshProperties(RefreshProperties.Repaint)]
         public int MaxBarcodeSize
